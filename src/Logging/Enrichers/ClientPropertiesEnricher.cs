@@ -1,0 +1,42 @@
+using Serilog.Core;
+using Serilog.Events;
+using Starter.Core.Abstractions.Services;
+
+namespace Starter.Core.Logging.Enrichers;
+
+public sealed class ClientPropertiesEnricher : ILogEventEnricher {
+    private IReadOnlyList<LogEventProperty> DefaultProperties { get; }
+
+    public ClientPropertiesEnricher(ISettingsProvider serttingsProvider) {
+        var version = System.Reflection
+            .Assembly
+            .GetExecutingAssembly()
+            .GetName()
+            .Version?.ToString();
+
+        var sessionGuid = Guid.NewGuid().ToString("D");
+
+        DefaultProperties = new[]{
+            new LogEventProperty("AppVersion", new ScalarValue(version)),
+            new LogEventProperty("AssemblyName", new ScalarValue(serttingsProvider.AssemblyName)),
+            new LogEventProperty("SessionGuid", new ScalarValue(sessionGuid))
+        };
+    }
+
+    public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory) {
+        foreach (var property in DefaultProperties) {
+            logEvent.AddPropertyIfAbsent(property);
+        }
+
+        var argEx = logEvent.Exception;
+
+        if (argEx is not null) {
+            logEvent.AddPropertyIfAbsent(
+                new LogEventProperty("ExceptionType", new ScalarValue(argEx.GetType()))
+            );
+            logEvent.AddPropertyIfAbsent(
+                new LogEventProperty("ExceptionTrace", new ScalarValue(argEx.StackTrace?.Trim()))
+            );
+        }
+    }
+}
