@@ -39,7 +39,7 @@ internal class DirectoryCleaner : IDirectoryCleaner
         // Create set of files that should be kept
         var filesToRetain = applicationManifest.Dependencies
             .Concat(applicationManifest.StarterDependencies)
-            .Select(d => Path.Combine(_targetLocation, d.LocalRelativePath))
+            .Select(d => Path.Combine(_targetLocation, FS.NormaizePath(d.LocalRelativePath)))
             .ToHashSet();
 
         // Track deleted files

@@ -1,0 +1,6 @@
+namespace Starter.Core.Abstractions.Infrastructure;
+
+public interface IConnectionStrings
+{
+    string RemoteStorage { get; }
+}

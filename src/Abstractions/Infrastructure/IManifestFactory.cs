@@ -1,0 +1,10 @@
+using Starter.Core.Models;
+
+namespace Starter.Core.Abstractions.Infrastructure;
+
+public interface IManifestFactory
+{
+    DeploymentManifest? CreateDeploymentManifest(string source);
+
+    ApplicationManifest? CreateApplicationMaifest(string source, string pathPrefix);
+}

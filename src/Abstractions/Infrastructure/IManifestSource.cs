@@ -1,0 +1,8 @@
+namespace Starter.Core.Abstractions.Infrastructure;
+
+public interface IManifestSource
+{
+    string ManifestName { get; }
+
+    bool IsFallback { get; }
+}

@@ -1,0 +1,6 @@
+namespace Starter.Core.Abstractions.Logging;
+
+public interface IRemoteLogStash
+{
+    void InitHost(string domain);
+}
