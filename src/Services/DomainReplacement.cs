@@ -147,7 +147,7 @@ sealed class DomainReplacement : IDomainReplacement
                 result += $":{Port}";
             }
 
-            if (!string.IsNullOrEmpty(PathAndQuery))
+            if (PathAndQuery is not null)
             {
                 result += $"/{PathAndQuery}";
             }
