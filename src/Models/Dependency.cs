@@ -60,6 +60,6 @@ public class Dependency
 
     public override int GetHashCode()
     {
-        return (RelativePath?.GetHashCode() ?? 0) * 397 ^ (Hash?.GetHashCode() ?? 0);
+        return (RelativePath is null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(RelativePath)) * 397 ^ (Hash?.GetHashCode() ?? 0);
     }
 }

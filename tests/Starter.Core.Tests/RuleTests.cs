@@ -40,7 +40,8 @@ public class RuleTests
     [InlineData("1.2", "Launcher.exe", "App.dll,bin/Starter.exe")]
     [InlineData("1.1", "bin/Starter.exe", "App.dll")]
     [InlineData(null, "bin/Starter.exe", "App.dll")]
-    public void JsonManifest_StarterFilesCountOnlyFromVersion12(string? manifestVersion, string starter, string dependencies)
+    [InlineData("1.2", "BIN/starter.exe", "App.dll", "BIN/starter.exe")]
+    public void JsonManifest_StarterFilesCountOnlyFromVersion12(string? manifestVersion, string starter, string dependencies, string launcher = "Launcher.exe")
     {
         using var host = new TestHost();
         host.Settings.StarterPaths = [@"bin\Starter*"];
@@ -48,7 +49,7 @@ public class RuleTests
         var json = $$"""
             { "manifestVersion": {{(manifestVersion is null ? "null" : $"\"{manifestVersion}\"")}}, "hashAlgorithm": "SHA1",
               "dependencies": { "App.dll": {{entry}}, "bin/Starter.exe": {{entry}} },
-              "starterFiles": { "Launcher.exe": {{entry}} } }
+              "starterFiles": { "{{launcher}}": {{entry}} } }
             """;
 
         var manifest = host.Get<IManifestFactory>().CreateApplicationMaifest(json, "1.0")!;
