@@ -105,7 +105,7 @@ public sealed class UpdateResolver : IUpdateResolver
 
             // DeploymentPath is asserted non-null and passed to the factory alongside the manifest
             // text.
-            return _manifestFactory.CreateApplicationMaifest(result, deploymentManifest.DeploymentPath!);
+            return _manifestFactory.CreateApplicationManifest(result, deploymentManifest.DeploymentPath!);
         }
         catch (Exception e)
         {

@@ -52,7 +52,7 @@ public class RuleTests
               "starterFiles": { "{{launcher}}": {{entry}} } }
             """;
 
-        var manifest = host.Get<IManifestFactory>().CreateApplicationMaifest(json, "1.0")!;
+        var manifest = host.Get<IManifestFactory>().CreateApplicationManifest(json, "1.0")!;
 
         Assert.Equal(starter, Assert.Single(manifest.StarterDependencies).RelativePath);
         Assert.Equal(dependencies, string.Join(",", manifest.Dependencies.Select(d => d.RelativePath).Order()));

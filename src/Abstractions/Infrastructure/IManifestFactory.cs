@@ -6,5 +6,5 @@ public interface IManifestFactory
 {
     DeploymentManifest? CreateDeploymentManifest(string source);
 
-    ApplicationManifest? CreateApplicationMaifest(string source, string pathPrefix);
+    ApplicationManifest? CreateApplicationManifest(string source, string pathPrefix);
 }

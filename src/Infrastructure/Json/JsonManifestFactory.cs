@@ -52,7 +52,7 @@ internal sealed class JsonManifestFactory : IManifestFactory
         };
     }
 
-    public ApplicationManifest? CreateApplicationMaifest(string source, string pathPrefix)
+    public ApplicationManifest? CreateApplicationManifest(string source, string pathPrefix)
     {
         var am = JsonSerializer.Deserialize<AssemblyManifest>(source, _serializerOptions);
         if (am is null)

@@ -51,12 +51,12 @@ internal static class DeploymentManifestParser
         var dependency = doc.Root.Element("{urn:schemas-microsoft-com:asm.v2}dependency");
         if (dependency is not null)
         {
-            var dependendAssemblyInfo = DependencyParser.DependentAssembly(dependency, string.Empty);
-            deploymentManifest.ApplicationManifestPath = dependendAssemblyInfo.RelativePath;
+            var dependentAssemblyInfo = DependencyParser.DependentAssembly(dependency, string.Empty);
+            deploymentManifest.ApplicationManifestPath = dependentAssemblyInfo.RelativePath;
 
-            if (dependendAssemblyInfo.RelativePath is not null)
+            if (dependentAssemblyInfo.RelativePath is not null)
             {
-                deploymentManifest.DeploymentPath = ExtractDeploymentPath(dependendAssemblyInfo.RelativePath);
+                deploymentManifest.DeploymentPath = ExtractDeploymentPath(dependentAssemblyInfo.RelativePath);
             }
         }
 

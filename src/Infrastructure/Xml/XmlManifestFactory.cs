@@ -22,7 +22,7 @@ internal sealed class XmlManifestFactory : IManifestFactory
         return DeploymentManifestParser.FromXml(source);
     }
 
-    public ApplicationManifest? CreateApplicationMaifest(string source, string pathPrefix)
+    public ApplicationManifest? CreateApplicationManifest(string source, string pathPrefix)
     {
         return ApplicationManifestParser.FromXml(source, pathPrefix, _pathProvider.StarterPaths);
     }

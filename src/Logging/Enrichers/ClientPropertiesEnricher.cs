@@ -7,7 +7,7 @@ namespace Starter.Core.Logging.Enrichers;
 public sealed class ClientPropertiesEnricher : ILogEventEnricher {
     private IReadOnlyList<LogEventProperty> DefaultProperties { get; }
 
-    public ClientPropertiesEnricher(ISettingsProvider serttingsProvider) {
+    public ClientPropertiesEnricher(ISettingsProvider settingsProvider) {
         var version = System.Reflection
             .Assembly
             .GetExecutingAssembly()
@@ -18,7 +18,7 @@ public sealed class ClientPropertiesEnricher : ILogEventEnricher {
 
         DefaultProperties = new[]{
             new LogEventProperty("AppVersion", new ScalarValue(version)),
-            new LogEventProperty("AssemblyName", new ScalarValue(serttingsProvider.AssemblyName)),
+            new LogEventProperty("AssemblyName", new ScalarValue(settingsProvider.AssemblyName)),
             new LogEventProperty("SessionGuid", new ScalarValue(sessionGuid))
         };
     }
