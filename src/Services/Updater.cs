@@ -89,9 +89,9 @@ internal class Updater : IUpdater
         }
         
         // Except relies on Dependency equality: path ignoring case, plus hash.
-        var searchOther = invalidDeps.Except(tempCheckResult.ValidDeps).ToList();
+        var filesToDownload = invalidDeps.Except(tempCheckResult.ValidDeps).ToList();
 
-        return new UpdatePayload(true, searchOther);
+        return new UpdatePayload(true, filesToDownload);
     }
     
     public async Task DownloadUpdate(UpdatePayload payload, Action<ProgressInfo> progressUpdater)

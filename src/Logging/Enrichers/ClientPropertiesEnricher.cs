@@ -28,14 +28,14 @@ public sealed class ClientPropertiesEnricher : ILogEventEnricher {
             logEvent.AddPropertyIfAbsent(property);
         }
 
-        var argEx = logEvent.Exception;
+        var exception = logEvent.Exception;
 
-        if (argEx is not null) {
+        if (exception is not null) {
             logEvent.AddPropertyIfAbsent(
-                new LogEventProperty("ExceptionType", new ScalarValue(argEx.GetType()))
+                new LogEventProperty("ExceptionType", new ScalarValue(exception.GetType()))
             );
             logEvent.AddPropertyIfAbsent(
-                new LogEventProperty("ExceptionTrace", new ScalarValue(argEx.StackTrace?.Trim()))
+                new LogEventProperty("ExceptionTrace", new ScalarValue(exception.StackTrace?.Trim()))
             );
         }
     }
