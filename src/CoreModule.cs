@@ -32,9 +32,9 @@ public static class CoreModule
         // A factory is used because the constructor takes plain numbers the container cannot
         // supply; the initial size must lie between min and max or construction throws.
         services.AddSingleton<IChunkSizeManager, ChunkSizeManager>(_ => new ChunkSizeManager(
-            initialSize: 1024 * 1024, // 1 MB в байтах
-            minSize: 128 * 1024,      // 128 KB в байтах
-            maxSize: 10 * 1024 * 1024 // 10 MB в байтах
+            initialSize: Constants.MBSize,
+            minSize: Constants.MinChunkSize,
+            maxSize: Constants.MaxChunkSize
         ));
 
         services.AddSingleton<IRestClient, RestClient>();

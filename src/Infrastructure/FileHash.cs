@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using Starter.Core.Abstractions.Services;
+using Starter.Core.Models;
 
 namespace Starter.Core.Infrastructure; 
 
@@ -12,8 +13,8 @@ internal sealed class FileHash {
 
     public string ShaFileHash(string filePath, string algorithm) {
         return algorithm switch {
-            "http://www.w3.org/2000/09/xmldsig#sha1" => Sha1FileChecksum(filePath),
-            "http://www.w3.org/2000/09/xmldsig#sha256" => Sha256FileChecksum(filePath),
+            HashMethod.Sha1 => Sha1FileChecksum(filePath),
+            HashMethod.Sha256 => Sha256FileChecksum(filePath),
             _ => throw new InvalidOperationException("Unknown hash algorithm: " + algorithm)
         };
     }

@@ -18,7 +18,7 @@ internal class RestClient : IRestClient {
             AutomaticDecompression = DecompressionMethods.Brotli
         };
         _httpClient = new HttpClient(handler) {
-            Timeout = TimeSpan.FromSeconds(30)
+            Timeout = TimeSpan.FromSeconds(Constants.DefaultTimeoutSeconds)
         };
     }
 

@@ -110,8 +110,7 @@ sealed class DomainReplacement : IDomainReplacement
             }
 
             var withScheme = url[..delimiterIndex];
-            // Skips the three characters of "://".
-            var hostAndPath = url[(delimiterIndex + 3)..];
+            var hostAndPath = url[(delimiterIndex + Uri.SchemeDelimiter.Length)..];
 
             var separatorIndex = hostAndPath.IndexOf('/');
             if (separatorIndex == -1)

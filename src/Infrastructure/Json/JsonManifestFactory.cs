@@ -151,8 +151,8 @@ internal sealed class JsonManifestFactory : IManifestFactory
     /// </summary>
     private static string ParseHashMethod(HashAlgorithm hashAlgorithm) => hashAlgorithm switch
     {
-        HashAlgorithm.SHA1 => "http://www.w3.org/2000/09/xmldsig#sha1",
-        HashAlgorithm.SHA256 => "http://www.w3.org/2000/09/xmldsig#sha256",
+        HashAlgorithm.SHA1 => HashMethod.Sha1,
+        HashAlgorithm.SHA256 => HashMethod.Sha256,
         _ => throw new NotSupportedException($"Hash algorithm '{hashAlgorithm}' is not supported.")
     };
 }

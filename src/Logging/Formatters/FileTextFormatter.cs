@@ -22,7 +22,7 @@ public class FileTextFormatter : ITextFormatter {
         nameof(LogPName.DopInfo),
         nameof(LogPName.DopInfoInt),
         nameof(LogPName.Method),
-        "InnerExceptionMessage",
+        nameof(LogPName.InnerExceptionMessage),
     ];
 
     public void Format(LogEvent logEvent, TextWriter output) {
