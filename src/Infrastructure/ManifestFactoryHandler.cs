@@ -23,12 +23,10 @@ internal sealed class ManifestFactoryHandler {
     public IManifestFactory Create() {
         var extension = Path.GetExtension(_manifestSource.ManifestName);
 
-        IManifestFactory factory = extension switch {
+        return extension switch {
             ".json" => _jsonManifestFactory,
             ".application" => _xmlManifestFactory,
             _ => _xmlManifestFactory
         };
-
-        return factory;
     }
 }

@@ -142,11 +142,9 @@ internal class Updater : IUpdater
     {
         try
         {
-            var downloadTask = _downloader.DownloadDependencies(dependencies, location, progressUpdater);
-            await downloadTask.ConfigureAwait(false);
+            await _downloader.DownloadDependencies(dependencies, location, progressUpdater).ConfigureAwait(false);
 
-            var decompressTask = _decompressionService.DecompressAllFiles(location, true);
-            await decompressTask.ConfigureAwait(false);
+            await _decompressionService.DecompressAllFiles(location, true).ConfigureAwait(false);
         }
         catch (Exception e)
         {

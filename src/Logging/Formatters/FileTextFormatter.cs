@@ -41,8 +41,7 @@ public class FileTextFormatter : ITextFormatter {
                 continue;
             if (IsString(prop.Value, out string? value)) {
                 sb.Append(' ');
-                var clearDomainValue = UrlRegexHelper.CleanDomains(value);
-                sb.Append(clearDomainValue);
+                sb.Append(UrlRegexHelper.CleanDomains(value));
             }
         }
 

@@ -60,7 +60,7 @@ public sealed class ElasticSink : ILogEventSink, IRemoteLogStash {
         string jsonString = JsonSerializer.Serialize(json,
             DictionarySerializerContext.Default.DictionaryStringString);
 
-        _ = Task.Run(() => { return SendMessage(jsonString); });
+        _ = Task.Run(() => SendMessage(jsonString));
     }
 
     private async Task SendMessage(string json) {
@@ -78,8 +78,6 @@ public sealed class ElasticSink : ILogEventSink, IRemoteLogStash {
     }
 
     private static string FormatAuthHeader(string source) {
-        string encodeData = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(source));
-
-        return encodeData;
+        return Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(source));
     }
 }
