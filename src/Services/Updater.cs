@@ -18,7 +18,7 @@ internal class Updater : IUpdater
     private readonly IDomainReplacement _domainReplacement;
     private readonly IUpdateResolver _updateResolver;
     private readonly IFileIntegrityChecker _fileIntegrityChecker;
-    private readonly IDownloadManager _downloader;
+    private readonly IDownloadManager _downloadManager;
     private readonly IDirectoryCleaner _directoryCleaner;
     private readonly IDecompressionService _decompressionService;
     private readonly IErrorManager _errorManager;
@@ -31,7 +31,7 @@ internal class Updater : IUpdater
         IDomainReplacement domainReplacement,
         IUpdateResolver updateResolver,
         IFileIntegrityChecker fileIntegrityChecker,
-        IDownloadManager downloader,
+        IDownloadManager downloadManager,
         IDirectoryCleaner directoryCleaner,
         IDecompressionService decompressionService,
         IErrorManager errorManager,
@@ -41,7 +41,7 @@ internal class Updater : IUpdater
         _domainReplacement = domainReplacement;
         _updateResolver = updateResolver;
         _fileIntegrityChecker = fileIntegrityChecker;
-        _downloader = downloader;
+        _downloadManager = downloadManager;
         _directoryCleaner = directoryCleaner;
         _decompressionService = decompressionService;
         _errorManager = errorManager;
@@ -142,7 +142,7 @@ internal class Updater : IUpdater
     {
         try
         {
-            await _downloader.DownloadDependencies(dependencies, location, progressUpdater).ConfigureAwait(false);
+            await _downloadManager.DownloadDependencies(dependencies, location, progressUpdater).ConfigureAwait(false);
 
             await _decompressionService.DecompressAllFiles(location, true).ConfigureAwait(false);
         }

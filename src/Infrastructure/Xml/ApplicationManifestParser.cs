@@ -28,14 +28,14 @@ internal static class ApplicationManifestParser {
                 .Select(a => DependencyParser.DependentAssembly(a, pathPrefix))
                 .ToArray();
 
-            var starterDependents = xFiles
+            var fileDependents = xFiles
                 .Select(f => DependencyParser.DependentFile(f, pathPrefix))
                 .ToArray();
 
             var deps = new List<Dependency>();
 
             deps.AddRange(dependents);
-            deps.AddRange(starterDependents);
+            deps.AddRange(fileDependents);
 
             var dependencies = deps.ToArray();
             var starterDeps = GetStarterDeps(dependencies, starterFiles);
